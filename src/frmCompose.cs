@@ -37,6 +37,7 @@ namespace BulkMailingSystem
         private System.Windows.Forms.TextBox txtFail;
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.GroupBox groupBox1;
+        private System.Windows.Forms.Button btnEmailAuthentication;
 
         public string[] gArrAttachPth = new string[0];
         private string[] gArrBody = new string[0];
@@ -93,6 +94,7 @@ namespace BulkMailingSystem
             this.txtFail = new System.Windows.Forms.TextBox();
             this.btnCancel = new System.Windows.Forms.Button();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.btnEmailAuthentication = new System.Windows.Forms.Button();
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -315,6 +317,16 @@ namespace BulkMailingSystem
             this.btnCancel.UseVisualStyleBackColor = false;
             this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
             // 
+            // btnEmailAuthentication
+            // 
+            this.btnEmailAuthentication.Font = new Font("Arial", 9F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            this.btnEmailAuthentication.Location = new Point(11, 276);
+            this.btnEmailAuthentication.Name = "btnEmailAuthentication";
+            this.btnEmailAuthentication.Size = new Size(110, 26);
+            this.btnEmailAuthentication.TabIndex = 20;
+            this.btnEmailAuthentication.Text = "Email Settings";
+            this.btnEmailAuthentication.Click += new EventHandler(this.btnEmailAuthentication_Click);
+            // 
             // groupBox1
             // 
             this.groupBox1.BackColor = Color.Transparent;
@@ -352,6 +364,7 @@ namespace BulkMailingSystem
             this.Controls.Add(this.lblMailCount);
             this.Controls.Add(this.groupBox1);
             this.Controls.Add(this.PrgBarStuCnt);
+            this.Controls.Add(this.btnEmailAuthentication);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.Icon = (Icon)resources.GetObject("$this.Icon");
             this.MaximizeBox = false;
@@ -439,7 +452,7 @@ namespace BulkMailingSystem
             {
                 MessageBox.Show(e.ToString());
             }
-            string[] lArrCredentialsInfo = strCredentialsInfo.Split(',');
+            string[] lArrCredentialsInfo = (strCredentialsInfo + ",,").Split(',');
             char[] lArrCharData01 = lArrCredentialsInfo[0].ToCharArray();
             char[] lArrCharData02 = lArrCredentialsInfo[1].ToCharArray();
             char[] lArrCharData03 = lArrCredentialsInfo[2].ToCharArray();
