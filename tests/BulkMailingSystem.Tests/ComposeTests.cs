@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
+using Ionic.Zip;
 using MimeKit;
 using Xunit;
 
@@ -42,6 +44,7 @@ namespace BulkMailingSystem.Tests
 
     public class ComposeTests : IClassFixture<SmtpFixture>, IDisposable
     {
+        private static readonly string Data = Path.Combine(SmtpFixture.Root, "tests/BulkMailingSystem.Tests/data");
         private readonly SmtpFixture mSmtp;
         private readonly string gsPath = Path.Combine(Path.GetTempPath(), "bms-" + Guid.NewGuid());
         private readonly List<string> mLstBoxes = new List<string>();
@@ -139,6 +142,7 @@ namespace BulkMailingSystem.Tests
         //SENDS, THEN WAITS FOR THE MESSAGE THAT ENDS THE RUN
         private void Send(frmCompose iObjCompose, string isLastBox = "All mails processed.")
         {
+            mLstBoxes.Clear();
             Ctl<Button>(iObjCompose, "btnSend").PerformClick();
             PumpUntil(() => mLstBoxes.Contains(isLastBox));
         }
@@ -146,6 +150,35 @@ namespace BulkMailingSystem.Tests
         private List<MimeMessage> Received()
         {
             return Directory.GetFiles(Path.Combine(mSmtp.Maildir, "new")).Select(f => MimeMessage.Load(f)).OrderBy(m => m.To.ToString()).ToList();
+        }
+
+        private static string Text(MimePart iObjPart)
+        {
+            MemoryStream lObjMS = new MemoryStream();
+            iObjPart.Content.DecodeTo(lObjMS);
+            return Encoding.ASCII.GetString(lObjMS.ToArray());
+        }
+
+        //SELECT: LOADS THE TEST WORKBOOK, PICKS ITS SHEET "Mails", THEN iAct CHOOSES THE COLUMNS
+        private static void SelectSheet(frmCompose iObjCompose, Action<frmselSheet> iAct)
+        {
+            Environment.CurrentDirectory = Data; //THE ATTACHMENT CELLS NAME FILES BESIDE THE WORKBOOK
+            OnDialog<frmselSheet>(Ctl<Button>(iObjCompose, "btnSelect"), d =>
+            {
+                typeof(frmselSheet).GetMethod("LoadWorkbook", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { Path.Combine(Data, "recipients.xlsx") });
+                Ctl<ComboBox>(d, "cmbSheet").SelectedItem = "Mails";
+                iAct(d);
+            });
+        }
+
+        private static void PickColumns(frmselSheet iObjSel, params string[] iArrCmbColumn)
+        {
+            for (int n = 0; n < iArrCmbColumn.Length; n += 2)
+            {
+                Ctl<ComboBox>(iObjSel, iArrCmbColumn[n]).SelectedItem = iArrCmbColumn[n + 1];
+            }
+            CheckedListBox lObjMoreAtt = Ctl<CheckedListBox>(iObjSel, "chkLstMoreAtt");
+            lObjMoreAtt.SetItemChecked(lObjMoreAtt.Items.IndexOf("Attachment2"), true);
         }
 
         private string Log(string isName)
@@ -162,6 +195,131 @@ namespace BulkMailingSystem.Tests
             Assert.True(lObjCompose.Visible);
             Ctl<Button>(lObjCompose, "btnCancel").PerformClick();
             Assert.True(lObjCompose.IsDisposed);
+        }
+
+        [Fact]
+        public void SendsToTypedRecipientsWithTheSavedSettings()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            SaveSettings(lObjCompose, SmtpFixture.Password);
+            Ctl<TextBox>(lObjCompose, "txtDestEmailID").Text = "ann@example.com,bob@example.com";
+            Ctl<TextBox>(lObjCompose, "txtSubject").Text = "Hello";
+            Ctl<TextBox>(lObjCompose, "txtBody").Text = "Body text";
+            Send(lObjCompose);
+            List<MimeMessage> lLstMails = Received();
+            Assert.Equal(new[] { "ann@example.com", "bob@example.com" }, lLstMails.Select(m => m.To.Mailboxes.Single().Address));
+            Assert.All(lLstMails, m => Assert.Equal(SmtpFixture.Login + "|Hello|Body text", m.From.Mailboxes.Single().Address + "|" + m.Subject + "|" + m.TextBody.Trim()));
+            Assert.Equal("2", Ctl<TextBox>(lObjCompose, "txtSuccess").Text);
+            Assert.Equal("2", Ctl<TextBox>(lObjCompose, "txtMailCount").Text);
+            Assert.Contains("to the E-Mail ID - bob@example.com", Log("BMSysSuccessLog.txt"));
+        }
+
+        [Fact]
+        public void EveryFileInAttachmentGoesWithEveryMail()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            SaveSettings(lObjCompose, SmtpFixture.Password);
+            Ctl<TextBox>(lObjCompose, "txtDestEmailID").Text = "ann@example.com,bob@example.com";
+            Ctl<TextBox>(lObjCompose, "txtAttachment").Text = Path.Combine(Data, "a1.txt") + "," + Path.Combine(Data, "b2.txt");
+            Ctl<TextBox>(lObjCompose, "txtBody").Text = "Body text"; //MONO'S SmtpClient REFUSES A MAIL WITH NO BODY
+            Send(lObjCompose);
+            Assert.Equal(2, Received().Count);
+            Assert.All(Received(), m => Assert.Equal("file a1\nfile b2\n", string.Concat(m.Attachments.OfType<MimePart>().Select(Text))));
+        }
+
+        [Fact]
+        public void SendErrorPaths()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            TextBox lObjTo = Ctl<TextBox>(lObjCompose, "txtDestEmailID");
+            Ctl<TextBox>(lObjCompose, "txtBody").Text = "Body text";
+            lObjTo.Text = "ann@example.com";
+            Send(lObjCompose); //NO SETTINGS FILE: ITS OWN MESSAGE, AND THE PROGRAM LIVES ON
+            Assert.Contains("You haven't created your e-mail settings", mLstBoxes);
+
+            lObjTo.Text = "";
+            Send(lObjCompose, "Please enter Destination Email Id");
+
+            SaveSettings(lObjCompose, SmtpFixture.Password);
+            lObjTo.Text = "not-an-address,bob@example.com";
+            Send(lObjCompose);
+            Assert.Contains("You have entered incorrect email-id.", mLstBoxes);
+            Assert.Contains("not-an-address is faulty", Log("BMSysErrorLog.txt"));
+            Assert.Equal("bob@example.com", Received().Single().To.Mailboxes.Single().Address);
+
+            SaveSettings(lObjCompose, "wrong-password");
+            lObjTo.Text = "ann@example.com";
+            Send(lObjCompose);
+            Assert.Equal("1", Ctl<TextBox>(lObjCompose, "txtFail").Text);
+            Assert.Contains("SmtpException", Log("BMSysErrorLog.txt"));
+            Assert.Single(Received());
+        }
+
+        [Fact]
+        public void BulkMailFromWorkbookGivesEachRecipientHisOwnMail()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            SaveSettings(lObjCompose, SmtpFixture.Password);
+            SelectSheet(lObjCompose, d =>
+            {
+                PickColumns(d, "cmbEmail", "Email", "cmbSubject", "Subject", "cmbBody", "Body", "cmbAttachment", "Attachment");
+                Ctl<Button>(d, "btnOK").PerformClick();
+            });
+            Assert.Equal("ann@example.com,bob@example.com", Ctl<TextBox>(lObjCompose, "txtDestEmailID").Text);
+            Send(lObjCompose);
+            List<MimeMessage> lLstMails = Received();
+            Assert.Equal(new[] { "Subject Ann|Body Ann|file a1\nfile a2\n", "Subject Bob|Body Bob|file b1\nfile b2\n" },
+                lLstMails.Select(m => m.Subject + "|" + m.TextBody.Trim() + "|" + string.Concat(m.Attachments.OfType<MimePart>().Select(Text))));
+        }
+
+        [Fact]
+        public void ZippedAttachmentsOpenOnlyWithTheRecipientsPassword()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            SaveSettings(lObjCompose, SmtpFixture.Password);
+            SelectSheet(lObjCompose, d =>
+            {
+                PickColumns(d, "cmbEmail", "Email", "cmbBody", "Body", "cmbAttachment", "Attachment", "cmbPassword", "Password", "cmbPwdType", "PasswordType");
+                Ctl<Button>(d, "btnZip").PerformClick();
+                Ctl<Button>(d, "btnOK").PerformClick();
+            });
+            Send(lObjCompose);
+            List<MimeMessage> lLstMails = Received();
+            string[] lArrPassword = { "pwAnn", "pwBob" };
+            Assert.EndsWith("Body AnnYour password is your first name.", lLstMails[0].TextBody.Trim());
+            Assert.EndsWith("Body BobYour password is your pet's name.", lLstMails[1].TextBody.Trim());
+            for (int r = 0; r < 2; r++)
+            {
+                List<MimePart> lLstParts = lLstMails[r].Attachments.OfType<MimePart>().ToList();
+                Assert.Equal(2, lLstParts.Count);
+                foreach (MimePart lObjPart in lLstParts)
+                {
+                    Assert.Matches("^" + "ab"[r] + "[12]_\\d{4}-\\w{3}-\\d{2}-\\d{6}\\.zip$", lObjPart.FileName);
+                    MemoryStream lObjZipMS = new MemoryStream();
+                    lObjPart.Content.DecodeTo(lObjZipMS);
+                    lObjZipMS.Position = 0;
+                    ZipEntry lObjEntry = ZipFile.Read(lObjZipMS)[0];
+                    Assert.Throws<BadPasswordException>(() => lObjEntry.ExtractWithPassword(new MemoryStream(), lArrPassword[1 - r]));
+                    MemoryStream lObjFileMS = new MemoryStream();
+                    lObjEntry.ExtractWithPassword(lObjFileMS, lArrPassword[r]);
+                    Assert.Equal(File.ReadAllText(Path.Combine(Data, lObjEntry.FileName)), Encoding.ASCII.GetString(lObjFileMS.ToArray()));
+                }
+            }
+        }
+
+        [Fact]
+        public void OkWithoutEmailColumnGivesItsMessageAndTheDialogStays()
+        {
+            frmCompose lObjCompose = OpenCompose();
+            bool lbStayed = false;
+            SelectSheet(lObjCompose, d =>
+            {
+                Ctl<Button>(d, "btnOK").PerformClick();
+                lbStayed = d.Visible;
+                d.Close();
+            });
+            Assert.True(lbStayed);
+            Assert.Contains("Please select an Excel file, its sheet and its E-mail column", mLstBoxes);
         }
     }
 }
