@@ -11,6 +11,8 @@ from aiosmtpd.handlers import Mailbox
 from aiosmtpd.smtp import AuthResult
 
 login, password, maildir = sys.argv[1].encode(), sys.argv[2].encode(), sys.argv[3]
+for sub in ("tmp", "new", "cur"):  # Maildir makes these only when the folder itself is new
+    os.makedirs(os.path.join(maildir, sub), exist_ok=True)
 folder = os.path.expanduser("~/.cache/smtp-stub")
 os.makedirs(folder, exist_ok=True)
 cert, key = folder + "/cert.pem", folder + "/key.pem"
