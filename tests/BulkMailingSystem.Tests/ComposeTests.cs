@@ -82,7 +82,6 @@ namespace BulkMailingSystem.Tests
             {
                 lObjForm.Dispose();
             }
-            Environment.CurrentDirectory = SmtpFixture.Root;
         }
 
         #region Helpers
@@ -128,23 +127,18 @@ namespace BulkMailingSystem.Tests
             });
         }
 
-        private void PumpUntil(Func<bool> iDone)
-        {
-            Stopwatch lObjWatch = Stopwatch.StartNew();
-            while (!iDone())
-            {
-                Assert.True(lObjWatch.Elapsed.TotalSeconds < 60, "timed out; message boxes: " + string.Join(" | ", mLstBoxes));
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-        }
-
         //SENDS, THEN WAITS FOR THE MESSAGE THAT ENDS THE RUN
         private void Send(frmCompose iObjCompose, string isLastBox = "All mails processed.")
         {
             mLstBoxes.Clear();
             Ctl<Button>(iObjCompose, "btnSend").PerformClick();
-            PumpUntil(() => mLstBoxes.Contains(isLastBox));
+            Stopwatch lObjWatch = Stopwatch.StartNew();
+            while (!mLstBoxes.Contains(isLastBox))
+            {
+                Assert.True(lObjWatch.Elapsed.TotalSeconds < 60, "timed out; message boxes: " + string.Join(" | ", mLstBoxes));
+                Application.DoEvents(); //THE SENDING THREAD INVOKES ONTO THIS ONE
+                System.Threading.Thread.Sleep(10);
+            }
         }
 
         private List<MimeMessage> Received()
