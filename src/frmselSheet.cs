@@ -240,10 +240,11 @@ namespace BulkMailingSystem
             mLstRecipientRows.Clear();
             for (int r = 1; r < llstRows.Count; r++)
             {
-                if (!llstRows[r][lnEmailCol].Trim().Equals(""))
+                string lsEmailID = llstRows[r][lnEmailCol].Trim();
+                if (!lsEmailID.Equals(""))
                 {
                     mLstRecipientRows.Add(llstRows[r]);
-                    llstEmailIDs.Add(llstRows[r][lnEmailCol].Trim());
+                    llstEmailIDs.Add(lsEmailID);
                 }
             }
             gsBulkIDs = string.Join(",", llstEmailIDs);
