@@ -430,7 +430,7 @@ namespace BulkMailingSystem
             Cursor.Current = Cursors.WaitCursor;
             int lnFailCnt = 0; //TO DISPLAY NO OF MAILS FAILED TO SEND
             int lnSuccessCnt = 0; //TO DISPLAY NO OF MAILS SUCCESSFULLY SEND
-            if (txtDestEmailID.Text.ToString().Equals(""))
+            if (GetCtlText(txtDestEmailID).ToString().Equals(""))
             {
                 MessageBox.Show("Please enter Destination Email Id", "Email-Id");
                 return;
@@ -477,7 +477,7 @@ namespace BulkMailingSystem
             FileStream fp = new FileStream(gsPath + "\\BMSysSuccessLog.txt", FileMode.Append, FileAccess.Write);
             StreamWriter wp = new StreamWriter(fp);
             wp.WriteLine("Started On:" + System.DateTime.Now.ToString());
-            string lsMultiMailID = txtDestEmailID.Text;
+            string lsMultiMailID = GetCtlText(txtDestEmailID);
             char[] trmArr = new char[1] { ',' };
             string[] lArrMultiMailID = lsMultiMailID.Split(trmArr);
             SmtpClient lObjSmtpCli = new SmtpClient();
@@ -570,6 +570,8 @@ namespace BulkMailingSystem
                     MessageBox.Show("You have entered incorrect email-id.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     try
                     {
+                        lnFailCnt++;
+                        SetFailCnt(lnFailCnt.ToString());
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
@@ -589,6 +591,8 @@ namespace BulkMailingSystem
                     MessageBox.Show("You have entered incorrect email-id.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     try
                     {
+                        lnFailCnt++;
+                        SetFailCnt(lnFailCnt.ToString());
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
@@ -608,6 +612,8 @@ namespace BulkMailingSystem
                     MessageBox.Show("You have entered incorrect email-id.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     try
                     {
+                        lnFailCnt++;
+                        SetFailCnt(lnFailCnt.ToString());
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
@@ -633,7 +639,7 @@ namespace BulkMailingSystem
                 {
                     SetSubject(gArrSubject[i].ToString());
                 }
-                mail.Subject = txtSubject.Text.ToString();
+                mail.Subject = GetCtlText(txtSubject).ToString();
                 if (lbFlgBodyValid == 1 && gArrBody[i] != null && mbZipBtnClk )
                 {
                     SetBody((gArrBody[i] + gArrPwdType[i]).ToString());
@@ -643,38 +649,38 @@ namespace BulkMailingSystem
                     SetBody(gArrBody[i].ToString());
                 }
 
-                if (!txtAttachment.Text.ToString().Equals("") && mbZipBtnClk)
-                {
-                    string[] strAttachmentSplitLst = txtAttachment.Text.Split(',');
-                    for (int a1 =0; a1<(strAttachmentSplitLst.Length-1); a1++)
-                    {
-                        string attName = System.String.Format(strAttachmentSplitLst[a1], System.DateTime.Now.ToString("yyyy-MMM-dd-HHmmss"));
-                        Attachment attFromZip = new Attachment(mObjZipFileMSArr[a1, i], attName);
-
-                        mail.Attachments.Add(attFromZip);
-                    }
-
-                }
-                else if (!txtAttachment.Text.ToString().Equals(""))
-                {
-                    string[] strAttachmentSplitLst = txtAttachment.Text.Split(',');
-                    for (int a1=0; a1<strAttachmentSplitLst.Length; a1++)
-                    {
-                        if (!strAttachmentSplitLst[a1].Equals(""))
-                        {
-                            mail.Attachments.Add(new Attachment(strAttachmentSplitLst[a1]));
-                        } 
-                    }
-                }
-                if (!txtBody.Text.ToString().Equals(""))
-                {
-                    mail.Body = txtBody.Text.ToString();
-                }
-                lObjSmtpCli.Host = lArrCredentialsInfo[2];
-                lObjSmtpCli.EnableSsl = true;
-                lObjSmtpCli.Credentials = new NetworkCredential(lArrCredentialsInfo[0], lArrCredentialsInfo[1]);
                 try
                 {
+                    if (!GetCtlText(txtAttachment).ToString().Equals("") && mbZipBtnClk)
+                    {
+                        string[] strAttachmentSplitLst = GetCtlText(txtAttachment).TrimEnd(',').Split(',');
+                        for (int a1 =0; a1<strAttachmentSplitLst.Length; a1++)
+                        {
+                            string attName = System.String.Format(strAttachmentSplitLst[a1], System.DateTime.Now.ToString("yyyy-MMM-dd-HHmmss"));
+                            Attachment attFromZip = new Attachment(mObjZipFileMSArr[a1, i], attName);
+
+                            mail.Attachments.Add(attFromZip);
+                        }
+
+                    }
+                    else if (!GetCtlText(txtAttachment).ToString().Equals(""))
+                    {
+                        string[] strAttachmentSplitLst = GetCtlText(txtAttachment).Split(',');
+                        for (int a1=0; a1<strAttachmentSplitLst.Length; a1++)
+                        {
+                            if (!strAttachmentSplitLst[a1].Equals(""))
+                            {
+                                mail.Attachments.Add(new Attachment(strAttachmentSplitLst[a1]));
+                            } 
+                        }
+                    }
+                    if (!GetCtlText(txtBody).ToString().Equals(""))
+                    {
+                        mail.Body = GetCtlText(txtBody).ToString();
+                    }
+                    lObjSmtpCli.Host = lArrCredentialsInfo[2];
+                    lObjSmtpCli.EnableSsl = true;
+                    lObjSmtpCli.Credentials = new NetworkCredential(lArrCredentialsInfo[0], lArrCredentialsInfo[1]);
                     lObjSmtpCli.Send(mail);
 
                     lnSuccessCnt++;
@@ -776,8 +782,11 @@ namespace BulkMailingSystem
 
                     continue;
                 }
+                finally
+                {
+                    mail.Dispose();
+                }
                 wp.WriteLine("Mail sent successfully at :" + System.DateTime.Now.ToString() + " to the E-Mail ID - " + lArrMultiMailID[i]);
-                mail.Dispose();
                 i++;
             }
             while (i < lArrMultiMailID.Length);
@@ -910,10 +919,10 @@ namespace BulkMailingSystem
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new MethodInvoker(delegate { PrgBarStuCnt.Dispose(); }));
+                this.Invoke(new MethodInvoker(delegate { PrgBarStuCnt.Value = PrgBarStuCnt.Minimum; }));
             }
             else
-                PrgBarStuCnt.Dispose();
+                PrgBarStuCnt.Value = PrgBarStuCnt.Minimum;
         }
         #endregion //SetProgressDisp
 
@@ -990,6 +999,20 @@ namespace BulkMailingSystem
         }
 
         #endregion //SetBody
+
+        #region GetCtlText
+
+        private string GetCtlText(TextBox iObjTxt)
+        {
+            if (iObjTxt.InvokeRequired)
+            {
+                return (string)iObjTxt.Invoke(new Func<string>(delegate { return iObjTxt.Text; }));
+            }
+            else
+                return iObjTxt.Text;
+        }
+
+        #endregion //GetCtlText
 
         protected override void OnClosed(EventArgs e)
         {

@@ -206,6 +206,8 @@ namespace BulkMailingSystem.Tests
             Assert.Equal("2", Ctl<TextBox>(lObjCompose, "txtSuccess").Text);
             Assert.Equal("2", Ctl<TextBox>(lObjCompose, "txtMailCount").Text);
             Assert.Contains("to the E-Mail ID - bob@example.com", Log("BMSysSuccessLog.txt"));
+            ProgressBar lObjPrgBar = Ctl<ProgressBar>(lObjCompose, "PrgBarStuCnt"); //STILL ON THE FORM, READY FOR THE NEXT RUN
+            Assert.Equal(lObjPrgBar.Minimum, lObjPrgBar.Value);
         }
 
         [Fact]
@@ -240,6 +242,15 @@ namespace BulkMailingSystem.Tests
             Assert.Contains("You have entered incorrect email-id.", mLstBoxes);
             Assert.Contains("not-an-address is faulty", Log("BMSysErrorLog.txt"));
             Assert.Equal("bob@example.com", Received().Single().To.Mailboxes.Single().Address);
+
+            lObjTo.Text = "ann@example.com,bob@example.com";
+            TextBox lObjAttachment = Ctl<TextBox>(lObjCompose, "txtAttachment");
+            lObjAttachment.Text = Path.Combine(Data, "missing.txt");
+            Send(lObjCompose); //A MISSING ATTACHMENT: EACH MAIL FAILS AND IS LOGGED, AND THE PROGRAM LIVES ON
+            Assert.Equal("2", Ctl<TextBox>(lObjCompose, "txtFail").Text);
+            Assert.Contains("FileNotFoundException", Log("BMSysErrorLog.txt"));
+            Assert.Single(Received());
+            lObjAttachment.Text = "";
 
             SaveSettings(lObjCompose, "wrong-password");
             lObjTo.Text = "ann@example.com";
