@@ -126,7 +126,7 @@ namespace BulkMailingSystem
                 char[] lArrCharData = lArrCredentialsInfo[n].ToCharArray();
                 for (int c = 0; c < lArrCharData.Length; c++)
                 {
-                    lArrCharData[c] = (char)((short)lArrCharData[c] + (short)5);
+                    lArrCharData[c] = (char)(lArrCharData[c] + 5);
                 }
                 lArrCredentialsInfo[n] = new string(lArrCharData);
             }

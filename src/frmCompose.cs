@@ -430,7 +430,7 @@ namespace BulkMailingSystem
             Cursor.Current = Cursors.WaitCursor;
             int lnFailCnt = 0; //TO DISPLAY NO OF MAILS FAILED TO SEND
             int lnSuccessCnt = 0; //TO DISPLAY NO OF MAILS SUCCESSFULLY SEND
-            if (GetCtlText(txtDestEmailID).ToString().Equals(""))
+            if (GetCtlText(txtDestEmailID).Equals(""))
             {
                 MessageBox.Show("Please enter Destination Email Id", "Email-Id");
                 return;
@@ -458,15 +458,15 @@ namespace BulkMailingSystem
             char[] lArrCharData03 = lArrCredentialsInfo[2].ToCharArray();
             for (int n = 0; n < lArrCharData01.Length; n++)
             {
-                lArrCharData01[n] = (char)((short)lArrCharData01[n] - (short)5);
+                lArrCharData01[n] = (char)(lArrCharData01[n] - 5);
             }
             for (int n = 0; n < lArrCharData02.Length; n++)
             {
-                lArrCharData02[n] = (char)((short)lArrCharData02[n] - (short)5);
+                lArrCharData02[n] = (char)(lArrCharData02[n] - 5);
             }
             for (int n = 0; n < lArrCharData03.Length; n++)
             {
-                lArrCharData03[n] = (char)((short)lArrCharData03[n] - (short)5);
+                lArrCharData03[n] = (char)(lArrCharData03[n] - 5);
             }
             lArrCredentialsInfo[0] = new string(lArrCharData01);
             lArrCredentialsInfo[1] = new string(lArrCharData02);
@@ -630,28 +630,28 @@ namespace BulkMailingSystem
                 if (lbFlgAttchValid == 1 && gArrAttachPth[i]!= null)
                 {
                     List<object> llstData = new List<object>();
-                    llstData.Add(gArrAttachPth[i].ToString());
+                    llstData.Add(gArrAttachPth[i]);
                     llstData.Add(mArrMoreAttCmbData);
                     llstData.Add(i);
                     SetAttachment(llstData);
                 }
                 if (lbFlgSubjValid == 1 && gArrSubject[i] != null)
                 {
-                    SetSubject(gArrSubject[i].ToString());
+                    SetSubject(gArrSubject[i]);
                 }
-                mail.Subject = GetCtlText(txtSubject).ToString();
+                mail.Subject = GetCtlText(txtSubject);
                 if (lbFlgBodyValid == 1 && gArrBody[i] != null && mbZipBtnClk )
                 {
-                    SetBody((gArrBody[i] + gArrPwdType[i]).ToString());
+                    SetBody(gArrBody[i] + gArrPwdType[i]);
                 }
                 else if (lbFlgBodyValid == 1 && gArrBody[i] != null)
                 {
-                    SetBody(gArrBody[i].ToString());
+                    SetBody(gArrBody[i]);
                 }
 
                 try
                 {
-                    if (!GetCtlText(txtAttachment).ToString().Equals("") && mbZipBtnClk)
+                    if (!GetCtlText(txtAttachment).Equals("") && mbZipBtnClk)
                     {
                         string[] strAttachmentSplitLst = GetCtlText(txtAttachment).TrimEnd(',').Split(',');
                         for (int a1 =0; a1<strAttachmentSplitLst.Length; a1++)
@@ -663,7 +663,7 @@ namespace BulkMailingSystem
                         }
 
                     }
-                    else if (!GetCtlText(txtAttachment).ToString().Equals(""))
+                    else if (!GetCtlText(txtAttachment).Equals(""))
                     {
                         string[] strAttachmentSplitLst = GetCtlText(txtAttachment).Split(',');
                         for (int a1=0; a1<strAttachmentSplitLst.Length; a1++)
@@ -674,9 +674,9 @@ namespace BulkMailingSystem
                             } 
                         }
                     }
-                    if (!GetCtlText(txtBody).ToString().Equals(""))
+                    if (!GetCtlText(txtBody).Equals(""))
                     {
-                        mail.Body = GetCtlText(txtBody).ToString();
+                        mail.Body = GetCtlText(txtBody);
                     }
                     lObjSmtpCli.Host = lArrCredentialsInfo[2];
                     lObjSmtpCli.EnableSsl = true;
@@ -946,7 +946,7 @@ namespace BulkMailingSystem
         {
             List<String[]> llstTemp = (List<String[]>)iObjData[1];
             string lsTemp = (string)iObjData[0];
-            int lsIndex = int.Parse(iObjData[2].ToString());
+            int lsIndex = (int)iObjData[2];
             int n;
             if (this.InvokeRequired)
             {
@@ -959,13 +959,13 @@ namespace BulkMailingSystem
                     txtAttachment.Text = "";
                     for (n = 0; n < llstTemp.Count; n++)
                     {
-                        txtAttachment.Text = txtAttachment.Text + llstTemp[n][lsIndex].ToString()+",";
+                        txtAttachment.Text = txtAttachment.Text + llstTemp[n][lsIndex] + ",";
                     }
                 }
                 else
                 {
                     txtAttachment.Text = "";
-                    txtAttachment.Text = gArrAttachPth[int.Parse(lsIndex.ToString())].ToString();
+                    txtAttachment.Text = gArrAttachPth[lsIndex];
                 }
             }
         }
