@@ -484,11 +484,9 @@ namespace BulkMailingSystem
             int lnDataCnt = lArrMultiMailID.Length;
             SetMailCntAttr(lnDataCnt.ToString());
             SetProgressVisbProp(true);
-            int lnMin = 0;
-            SetProgressMin(lnMin);
+            SetProgressMin(0);
             SetProgressMax(lArrMultiMailID.Length);
-            int lnStp =1;
-            SetProgressStep(lnStp);
+            SetProgressStep(1);
             if (gArrAttachPth.Length > 0)
             {
                 lbFlgAttchValid = 1;
@@ -796,10 +794,8 @@ namespace BulkMailingSystem
             wp.Close();
             fp.Close();
             SetProgressVisbProp(false);
-            int lnMinVal = 0;
-            int lnMaxVal = 1;
-            SetProgressMin(lnMinVal);
-            SetProgressMax(lnMaxVal);
+            SetProgressMin(0);
+            SetProgressMax(1);
             Cursor.Current = Cursors.Default;
             MessageBox.Show("All mails processed.", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
@@ -945,7 +941,6 @@ namespace BulkMailingSystem
         private void SetAttachment(List<object> iObjData)
         {
             List<String[]> llstTemp = (List<String[]>)iObjData[1];
-            string lsTemp = (string)iObjData[0];
             int lsIndex = (int)iObjData[2];
             int n;
             if (this.InvokeRequired)
