@@ -402,16 +402,16 @@ namespace BulkMailingSystem
 
         private void btnSelect_Click(object sender, System.EventArgs e)
         {
-            frmselSheet pb = new frmselSheet();
-            pb.ShowDialog();
-            txtDestEmailID.Text = pb.SendBulkIDMeth();
-            gArrAttachPth = pb.SendAtchPthMeth();
-            gArrBody = pb.SendBodyMeth();
-            gArrPwdType = pb.SendPwdTypMeth();
-            gArrSubject = pb.sendSubjectMeth();
-            mObjZipFileMSArr = pb.getZipFileMSArr();
-            mbZipBtnClk = pb.getZipBtnClk();
-            mArrMoreAttCmbData = pb.SendMoreAttchData();
+            frmselSheet lObjSelSheet = new frmselSheet();
+            lObjSelSheet.ShowDialog();
+            txtDestEmailID.Text = lObjSelSheet.SendBulkIDMeth();
+            gArrAttachPth = lObjSelSheet.SendAtchPthMeth();
+            gArrBody = lObjSelSheet.SendBodyMeth();
+            gArrPwdType = lObjSelSheet.SendPwdTypMeth();
+            gArrSubject = lObjSelSheet.sendSubjectMeth();
+            mObjZipFileMSArr = lObjSelSheet.getZipFileMSArr();
+            mbZipBtnClk = lObjSelSheet.getZipBtnClk();
+            mArrMoreAttCmbData = lObjSelSheet.SendMoreAttchData();
         }
 
         private void btnSend_Click(object sender, System.EventArgs e)
@@ -684,7 +684,7 @@ namespace BulkMailingSystem
                     lnSuccessCnt++;
                     SetSucessCnt(lnSuccessCnt.ToString());
                 }
-                catch (ArgumentNullException Ob)
+                catch (ArgumentNullException lObjArgNullEx)
                 {
                     try
                     {
@@ -693,7 +693,7 @@ namespace BulkMailingSystem
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
-                        gwp.WriteLine("Error is at  :" + Ob.ToString());
+                        gwp.WriteLine("Error is at  :" + lObjArgNullEx.ToString());
                         gwp.Close();
                         gfp.Close();
                     }
@@ -703,7 +703,7 @@ namespace BulkMailingSystem
                     }
                     continue;
                 }
-                catch (ArgumentOutOfRangeException r)
+                catch (ArgumentOutOfRangeException lObjArgRangeEx)
                 {
                     try
                     {
@@ -712,7 +712,7 @@ namespace BulkMailingSystem
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
-                        gwp.WriteLine("Error is at  :" + r.ToString());
+                        gwp.WriteLine("Error is at  :" + lObjArgRangeEx.ToString());
                         gwp.Close();
                         gfp.Close();
                     }
@@ -722,7 +722,7 @@ namespace BulkMailingSystem
                     }
                     continue;
                 }
-                catch (InvalidOperationException ee)
+                catch (InvalidOperationException lObjInvOpEx)
                 {
                     try
                     {
@@ -731,7 +731,7 @@ namespace BulkMailingSystem
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
-                        gwp.WriteLine("Error is at  :" + ee.ToString());
+                        gwp.WriteLine("Error is at  :" + lObjInvOpEx.ToString());
                         gwp.Close();
                         gfp.Close();
                     }
@@ -741,7 +741,7 @@ namespace BulkMailingSystem
                     }
                     continue;
                 }
-                catch (SmtpException eg)
+                catch (SmtpException lObjSmtpEx)
                 {
                     try
                     {
@@ -750,7 +750,7 @@ namespace BulkMailingSystem
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
-                        gwp.WriteLine("Error is at  :" + eg.ToString());
+                        gwp.WriteLine("Error is at  :" + lObjSmtpEx.ToString());
                         gwp.Close();
                         gfp.Close();
                     }
@@ -760,7 +760,7 @@ namespace BulkMailingSystem
                     }
                     continue;
                 }
-                catch (Exception gg)
+                catch (Exception lObjEx)
                 {
                     try
                     {
@@ -769,7 +769,7 @@ namespace BulkMailingSystem
                         i++;
                         FileStream gfp = new FileStream(gsPath + "\\BMSysErrorLog.txt", FileMode.Append, FileAccess.Write);
                         StreamWriter gwp = new StreamWriter(gfp);
-                        gwp.WriteLine("Error is at  :" + gg.ToString());
+                        gwp.WriteLine("Error is at  :" + lObjEx.ToString());
                         gwp.Close();
                         gfp.Close();
                     }
@@ -788,7 +788,7 @@ namespace BulkMailingSystem
                 i++;
             }
             while (i < lArrMultiMailID.Length);
-            SetProgressDisp(false);
+            SetProgressReset(false);
             wp.Dispose();
             fp.Dispose();
             wp.Close();
@@ -909,9 +909,9 @@ namespace BulkMailingSystem
 
         #endregion //SetFrmRefresh
 
-        #region SetProgressDisp
+        #region SetProgressReset
 
-        private void SetProgressDisp(bool ibPrgsDisp)
+        private void SetProgressReset(bool ibPrgsReset)
         {
             if (this.InvokeRequired)
             {
@@ -920,7 +920,7 @@ namespace BulkMailingSystem
             else
                 PrgBarStuCnt.Value = PrgBarStuCnt.Minimum;
         }
-        #endregion //SetProgressDisp
+        #endregion //SetProgressReset
 
         #region SetProgressPerfStep
 
@@ -941,7 +941,7 @@ namespace BulkMailingSystem
         private void SetAttachment(List<object> iObjData)
         {
             List<String[]> llstTemp = (List<String[]>)iObjData[1];
-            int lsIndex = (int)iObjData[2];
+            int lnIndex = (int)iObjData[2];
             int n;
             if (this.InvokeRequired)
             {
@@ -954,13 +954,13 @@ namespace BulkMailingSystem
                     txtAttachment.Text = "";
                     for (n = 0; n < llstTemp.Count; n++)
                     {
-                        txtAttachment.Text = txtAttachment.Text + llstTemp[n][lsIndex] + ",";
+                        txtAttachment.Text = txtAttachment.Text + llstTemp[n][lnIndex] + ",";
                     }
                 }
                 else
                 {
                     txtAttachment.Text = "";
-                    txtAttachment.Text = gArrAttachPth[lsIndex];
+                    txtAttachment.Text = gArrAttachPth[lnIndex];
                 }
             }
         }
@@ -1017,8 +1017,8 @@ namespace BulkMailingSystem
         private void btnEmailAuthentication_Click(object sender, System.EventArgs e)
         {
             int lnEmailID = -1;
-            Email_Setting gobj_EmailSetting = new Email_Setting(lnEmailID);
-            gobj_EmailSetting.ShowDialog();
+            Email_Setting lObjEmailSetting = new Email_Setting(lnEmailID);
+            lObjEmailSetting.ShowDialog();
         }
 
         private void txtBody_TextChanged(object sender, System.EventArgs e)
