@@ -304,7 +304,8 @@ namespace BulkMailingSystem.Tests
                     lObjPart.Content.DecodeTo(lObjZipMS);
                     lObjZipMS.Position = 0;
                     ZipEntry lObjEntry = ZipFile.Read(lObjZipMS)[0];
-                    Assert.Throws<BadPasswordException>(() => lObjEntry.ExtractWithPassword(new MemoryStream(), lArrPassword[1 - r]));
+                    //ZipCrypto LETS 1 WRONG PASSWORD IN 256 PAST ITS CHECK BYTE; THEN INFLATE OR THE CRC FAILS INSTEAD
+                    Assert.ThrowsAny<Exception>(() => lObjEntry.ExtractWithPassword(new MemoryStream(), lArrPassword[1 - r]));
                     MemoryStream lObjFileMS = new MemoryStream();
                     lObjEntry.ExtractWithPassword(lObjFileMS, lArrPassword[r]);
                     Assert.Equal(File.ReadAllText(Path.Combine(Data, lObjEntry.FileName)), Encoding.ASCII.GetString(lObjFileMS.ToArray()));
