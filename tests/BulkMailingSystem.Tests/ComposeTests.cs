@@ -305,7 +305,8 @@ namespace BulkMailingSystem.Tests
                     lObjZipMS.Position = 0;
                     ZipEntry lObjEntry = ZipFile.Read(lObjZipMS)[0];
                     //ZipCrypto LETS 1 WRONG PASSWORD IN 256 PAST ITS CHECK BYTE; THEN INFLATE OR THE CRC FAILS INSTEAD
-                    Assert.ThrowsAny<Exception>(() => lObjEntry.ExtractWithPassword(new MemoryStream(), lArrPassword[1 - r]));
+                    Exception lObjWrongPwdEx = Record.Exception(() => lObjEntry.ExtractWithPassword(new MemoryStream(), lArrPassword[1 - r]));
+                    Assert.Contains(lObjWrongPwdEx?.GetType(), new[] { typeof(BadPasswordException), typeof(BadCrcException), typeof(Ionic.Zlib.ZlibException) });
                     MemoryStream lObjFileMS = new MemoryStream();
                     lObjEntry.ExtractWithPassword(lObjFileMS, lArrPassword[r]);
                     Assert.Equal(File.ReadAllText(Path.Combine(Data, lObjEntry.FileName)), Encoding.ASCII.GetString(lObjFileMS.ToArray()));
